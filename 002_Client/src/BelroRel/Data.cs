@@ -1,0 +1,11 @@
+using System;
+
+namespace BelroRel
+{
+    [Serializable]
+    public class Data
+    {
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace BelroRel.Unity
+{
+    [Serializable]
+    public class BezierPath
+    {
+        public Transform[] wayPoints;
+    }
+}

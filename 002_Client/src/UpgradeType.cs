@@ -1,0 +1,6 @@
+public enum UpgradeType
+{
+    Glow,
+    Size,
+    Speed
+}
