@@ -16,8 +16,8 @@ namespace BelroRel.XML
         public EXML() { }
 
         /// <summary>
-        /// input is tried first as a file path or URL; if the reader constructor throws, it is read
-        /// as XML text in the system default encoding.
+        /// input is tried first as a file path or URL; if it can't be opened, it is read as XML text
+        /// in the system default encoding.
         /// </summary>
         public EXML(string input, bool rootNode = false)
         {
@@ -25,6 +25,8 @@ namespace BelroRel.XML
             try
             {
                 reader = new XmlTextReader(input);
+                // The constructor opens nothing; the first read does, and throws for XML text.
+                reader.Read();
             }
             catch (Exception e)
             {
@@ -78,6 +80,8 @@ namespace BelroRel.XML
         public string Print()
         {
             string[] s = { "<?xml version=\"1.0\"?>" };
+            // A tree never loaded nor saved has no element name yet.
+            Attribute.TryAdd("nodeName", rootName);
             s = printr(this, s, -1);
             return String.Join("", s);
         }

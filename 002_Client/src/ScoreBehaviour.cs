@@ -12,6 +12,8 @@ public class ScoreBehaviour : MonoBehaviour {
 	public void Init () {
         foreach (var star in stars)
             star.sprite = off;
+        foreach (var heart in hearts)
+            heart.sprite = h_on;
 	}
 	
     public void CollectStar(int index)
