@@ -292,7 +292,7 @@ public static class Scene
         blade.pivot = Go("Pivot", blade.transform).transform;
         blade.flowersPivots = new[] { Go("FlowerPivot", blade.transform, 0, 0.5f).transform };
 
-        Circle(Add<FireActivator>("FireActivator", t, 0, 3).gameObject, 0.5f, true);
+        Circle(Add<FireActivator>("FireActivator", t, 0, 2).gameObject, 0.5f, true);
         var enemy = Add<EnemyBehaviour>("Enemy", t, 0, 6);
         enemy.gameObject.AddComponent<Rigidbody2D>();
         enemy.collider = Circle(enemy.gameObject, 2f, true);
