@@ -304,6 +304,26 @@ public class GameTests
         Assert.Equal("Stage 2", main.stageSlider.stages[1].caption.text);
         Assert.Equal(2, main.stageSlider.levelsSlider.content.childCount);
         Assert.True(Sounds.menu.isPlaying);
+
+        // The last level of the last stage stays the furthest, and has no Next.
+        Do("click 2");
+        WinWithThreeStars();
+        Assert.Equal((1, 1), (Main.currentChar.stage, Main.currentChar.level));
+        Assert.False(main.levelClearBehaviour.nextButton.interactable);
+    }
+
+    [Theory]
+    [InlineData(1, "я")]
+    [InlineData(101, "я")]
+    [InlineData(3, "и")]
+    [InlineData(24, "и")]
+    [InlineData(0, "й")]
+    [InlineData(12, "й")]
+    [InlineData(114, "й")]
+    [InlineData(25, "й")]
+    public void PointsTakeTheRussianPluralForm(int points, string ending)
+    {
+        Assert.Equal(ending, BelroRel.Strings.NumEnding(points, "я", "и", "й", "ru"));
     }
 
     [Fact]
