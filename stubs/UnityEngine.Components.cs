@@ -180,9 +180,9 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public bool isKinematic;
-        public float mass = 1f;
 
-        public void AddForce(Vector2 force) => velocity = new Vector2(velocity.x + force.x / mass * Time.deltaTime, velocity.y + force.y / mass * Time.deltaTime);
+        /// <summary>A force on a body of mass 1 over the frame.</summary>
+        public void AddForce(Vector2 force) => velocity = (Vector3)velocity + (Vector3)force * Time.deltaTime;
     }
 
     public class Collider2D : Behaviour

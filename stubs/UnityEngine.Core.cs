@@ -66,17 +66,10 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj)
         {
-            if (obj is GameObject go)
-            {
-                go.transform.SetParent(null, false);
-                Engine.roots.Remove(go);
-                go.MarkDestroyed();
-            }
-            else if (obj is Component c)
-            {
-                c.gameObject.components.Remove(c);
-                c.destroyed = true;
-            }
+            var go = (GameObject)obj;
+            go.transform.SetParent(null, false);
+            Engine.roots.Remove(go);
+            go.MarkDestroyed();
         }
     }
 
@@ -91,14 +84,12 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        /// <summary>A new object is a root of the scene; typeof(RectTransform) among the types makes its transform a RectTransform.</summary>
+        /// <summary>A new object is a root of the scene; typeof(RectTransform) among the types makes its transform one.</summary>
         public GameObject(string name = "GameObject", params Type[] types)
         {
             this.name = name;
             transform = (Transform)Attach(types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform());
             Engine.roots.Add(this);
-            foreach (var t in types.Where(t => t != typeof(RectTransform)))
-                Attach((Component)Activator.CreateInstance(t));
         }
 
         internal Component Attach(Component c)
