@@ -304,6 +304,9 @@ public class GameTests
         Assert.Equal("Stage 2", main.stageSlider.stages[1].caption.text);
         Assert.Equal(2, main.stageSlider.levelsSlider.content.childCount);
         Assert.True(Sounds.menu.isPlaying);
+        Do("click Back");
+        Assert.True(main.stageSlider.stages[1].button.interactable);
+        Do("click Stage 2");
 
         // The last level of the last stage stays the furthest, and has no Next.
         Do("click 2");

@@ -62,6 +62,8 @@ public class StagesSlider : MonoBehaviour {
     {
         parent.gameObject.SetActive(false);
         gameObject.SetActive(true);
+        foreach (var s in stages)
+            SetLocker(s.Key, Main.currentChar.stage, s.Value);
     }
 
     void Back()
