@@ -234,6 +234,17 @@ public class GameTests
     }
 
     [Fact]
+    public void TouchingTheEnemyThatOnlyOpenedTheDialogCostsALife()
+    {
+        Start();
+        Play();
+        Do("keys 0 1", "wait 2.5", "keys 0 0", "click OK", "keys 0 1");
+
+        WaitUntil(() => Player.lifes < 3);
+        Assert.Null(Find<EnemyBehaviour>().target);
+    }
+
+    [Fact]
     public void GrassBendsAndGrowsAFlowerInThePlayersColorAndTheTeleportMovesThePlayer()
     {
         Start();

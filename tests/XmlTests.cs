@@ -27,6 +27,22 @@ public class XmlTests
     }
 
     [Fact]
+    public void SiblingsOfOneNameEscapedValuesAndARootNodeTreeSaveAndLoadAgain()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, "<r><a><b val=\"1\" /></a><a><b val=\"2\" /></a><c val=\"x &amp; &quot;y&quot; &lt;z&gt;\" /></r>");
+
+        var xml = new EXML(path, true);
+        Assert.Equal("1", xml["a"]["b"].value);
+        Assert.Equal("2", xml["1"]["b"].value);
+
+        xml.Save(path);
+        var loaded = new EXML(path);
+        Assert.Equal("x & \"y\" <z>", loaded["c"].value);
+        Assert.Equal("2", loaded["1"]["b"].value);
+    }
+
+    [Fact]
     public void ANewTreeThatWasNeverSavedPrintsUnderItsRootName()
     {
         var xml = new EXML { rootName = "results" };

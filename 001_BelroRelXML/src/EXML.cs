@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.IO;
+using System.Security;
 
 namespace BelroRel.XML
 {
@@ -16,8 +17,7 @@ namespace BelroRel.XML
         public EXML() { }
 
         /// <summary>
-        /// input is tried first as a file path or URL; if it can't be opened, it is read as XML text
-        /// in the system default encoding.
+        /// input is tried first as a file path or URL; if it can't be opened, it is read as XML text.
         /// </summary>
         public EXML(string input, bool rootNode = false)
         {
@@ -30,16 +30,18 @@ namespace BelroRel.XML
             }
             catch (Exception e)
             {
-                MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.Default.GetBytes(input));
+                MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(input));
                 reader = new XmlTextReader(memoryStream);
+                // XML text names no file to save to.
+                input = null;
             }
             reader.WhitespaceHandling = WhitespaceHandling.None; ;
             // With no resolver, external entities and DTDs are not fetched while loading.
             reader.XmlResolver = null;
 
             XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.Load(reader);
-            reader.Close();
+            try { xmlDoc.Load(reader); }
+            finally { reader.Close(); }
 
             XmlNode node = xmlDoc.DocumentElement;
             // The root element fills this object itself rather than becoming a child of it.
@@ -68,9 +70,8 @@ namespace BelroRel.XML
             // Overwrites the root's element name, so saving with a null rootName makes printr fail
             // on a null element name.
             Attribute["nodeName"] = rootName;
-            // When loaded with rootNode true, the element to write is looked up as the child keyed
-            // by rootName.
-            EXMLNode n = isRootNode ? this[rootName] : this;
+            // Loaded with rootNode true or not, the root element's children are this object's own.
+            EXMLNode n = this;
             s = printr(n, s, -1);
             StreamWriter sw = new StreamWriter(fileName);
             sw.Write(s[0] + s[1]);
@@ -103,23 +104,21 @@ namespace BelroRel.XML
 
             if(n.id != null)
             {
-                left += " id=\"" + n.id + "\"";
+                left += " id=\"" + SecurityElement.Escape(n.id) + "\"";
             }
             if(n.name != null)
             {
-                left += " name=\"" + n.name + "\"";
+                left += " name=\"" + SecurityElement.Escape(n.name) + "\"";
             }
             if(n.value != null)
             {
-                left += " val=\"" + n.value + "\"";
+                left += " val=\"" + SecurityElement.Escape(n.value) + "\"";
             }
-            // Attribute values are written without escaping, so quotes or ampersands in them
-            // produce malformed XML.
             foreach (var v in n.Attribute)
             {
                 if(v.Key != "nodeName")
                 {
-                    left += " " + v.Key + "=\"" + v.Value + "\"";
+                    left += " " + v.Key + "=\"" + SecurityElement.Escape(v.Value) + "\"";
                 }
             }
 
@@ -164,7 +163,7 @@ namespace BelroRel.XML
             {
                 if (v.Key != "nodeName")
                 {
-                    left += " " + v.Key + "=\"" + v.Value + "\"";
+                    left += " " + v.Key + "=\"" + SecurityElement.Escape(v.Value) + "\"";
                 }
             }
 
@@ -192,11 +191,11 @@ namespace BelroRel.XML
         void getNodes(XmlNode xmlNode, EXMLNode list, int uid, bool rootNode, bool first)
         {
             string name = xmlNode.Name;
+            EXMLNode tmp = null;
 
             if (xmlNode.NodeType == XmlNodeType.Element && (rootNode || first))
             {
                 XmlNamedNodeMap XNMap = xmlNode.Attributes;
-                EXMLNode tmp;
                 // Reduces to !first: only the top call reuses list as the node.
                 if (!first || (rootNode == false && first == false))
                 {
@@ -264,7 +263,7 @@ namespace BelroRel.XML
                 {
                     for (xmlNode = xmlNode.FirstChild; xmlNode != null; xmlNode = xmlNode.NextSibling)
                     {
-                        getNodes(xmlNode, list[name], uid, true, false);
+                        getNodes(xmlNode, tmp, uid, true, false);
                         uid++;		// uid is unique ID in same level
                     }
                 }

@@ -88,9 +88,8 @@ public class EnemyBehaviour : MonoBehaviour
         var b = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
         if (b && !b.godMode)
         {
-            // Relies on target being set; a collision before the trigger has chosen a target would
-            // throw.
-            var dir = target.transform.position - transform.position;
+            // Toward the touching player, who may not be the target yet.
+            var dir = b.transform.position - transform.position;
             Main.behaviour.worldBehaviour.playerBehaviour.DecreaseLifes(this, dir.normalized);
         }
 
@@ -105,7 +104,7 @@ public class EnemyBehaviour : MonoBehaviour
         var b = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
         if (b && !b.godMode)
         {
-            var dir = target.transform.position - transform.position;
+            var dir = b.transform.position - transform.position;
             Main.behaviour.worldBehaviour. playerBehaviour.DecreaseLifes(this, dir.normalized);
         }
 

@@ -19,11 +19,13 @@ Char (signed) - 6
 Short (signed) - 7
 Int (signed) - 8
 Long (signed) - 9
+Char - 10
  
 String - 11
 Float - 12
 Double - 13
 Decimal - 14
+DateTime - 15
  
 Array - 18
 ArrayList - 19
@@ -43,7 +45,10 @@ namespace  BelroRel.Client {
 
 	public class ESerializator {
 		public bool SearchInExternalAssemblies = true;
-		Encoding enc = System.Text.Encoding.Default;
+		// The custom classes and enums that Deserialize may create; a payload naming another type is refused.
+		public HashSet<Type> KnownTypes = new HashSet<Type> ();
+		// Latin-1 maps each byte to one char and back, so binary data survives GetString and GetBytes.
+		Encoding enc = System.Text.Encoding.GetEncoding (28591);
 		bool debug = false;
 		Dictionary<string, Type> CustomTypes;
 		Dictionary<string, Assembly> ExternalAssemblies;
@@ -136,8 +141,8 @@ namespace  BelroRel.Client {
 			if(type == 24){
 				Type t = obj.GetType ();
 				if (!t.IsEnum) {
-					if (refs2.Contains (obj)) {
-						int iRef = refs2.IndexOf (obj);
+					if (refs2.Any (r => ReferenceEquals (r, obj))) {
+						int iRef = refs2.FindIndex (r => ReferenceEquals (r, obj));
 						Debug ("===============REF:" + iRef+obj.GetType());
 						bw.Write ((byte)25);
 						bw.Write (iRef);
@@ -172,7 +177,7 @@ namespace  BelroRel.Client {
 				bw.Write (type);
 				Debug ("write IEnumerableType:" + type);
 				
-				Type vt = GetType (vValueName);
+				Type vt = obj.GetType ().GetGenericArguments () [1];
 				byte vType = GetType (vt);
 
 				bw.Write (vType);
@@ -197,6 +202,9 @@ namespace  BelroRel.Client {
 						bw.Write (CustomTypes.Count-1);
 						Debug("write new index["+(CustomTypes.Count-1)+"]:"+vValueName);
 					}
+				}else if(vType >= 18){
+					// The code alone does not say what the collection holds, so its full type name follows.
+					bw.Write (vt.FullName);
 				}
 				
 				if(type == 24){
@@ -236,7 +244,9 @@ namespace  BelroRel.Client {
 					}
 				}else{
 					foreach (System.Collections.DictionaryEntry entry in d) {
-						WriteObject (ref bw, entry.Value, vType);
+						// Strings may be null and collections have no plain form: both go with their type.
+						if (vType == 11 || vType >= 18) Serialize (ref bwt, ref bw, entry.Value);
+						else WriteObject (ref bw, entry.Value, vType);
 					}
 				}
 				
@@ -358,8 +368,7 @@ namespace  BelroRel.Client {
 				}
 
 				if (t.IsEnum) {
-					byte b = Convert.ToByte(obj);
-					int i = b;
+					int i = Convert.ToInt32(obj);
 					bw.Write (i);
 					Debug ("_write Enum index:" + i);
 				} else {
@@ -432,6 +441,7 @@ namespace  BelroRel.Client {
 				for (int i=0; i<customTypesLength; i++) {
 					string n = br.ReadString ();
 					Type t = GetType (n);
+					if (!KnownTypes.Contains (t)) throw new InvalidDataException ("Type not known: " + n);
 					CustomTypes.Add (n, t);
 				}
 				foreach (KeyValuePair<string,Type> items in CustomTypes) {
@@ -523,6 +533,17 @@ namespace  BelroRel.Client {
 			return obj;
 		}
 
+		// The full index of element i below index i0 of the first dimension, the last dimension fastest.
+		int[] GetIndex (int i0, int i, int[] counts) {
+			int[] index = new int[counts.Length];
+			index[0] = i0;
+			for (int j=counts.Length-1; j>0; j--) {
+				index[j] = i % counts[j];
+				i /= counts[j];
+			}
+			return index;
+		}
+
 		string PrintPrefix (int level, string prefixChar = "____") {
 			string s = string.Empty;
 			for (int i=0; i<level; i++) {
@@ -577,7 +598,7 @@ namespace  BelroRel.Client {
 					Debug ("read value index["+i+"]:"+s);
 					valueT = CustomTypes [s];
 				}else{
-					valueT = GetType (GetType(valueType));
+					valueT = GetType (valueType >= 18 ? br.ReadString () : GetType(valueType));
 				}
 				
 				
@@ -623,7 +644,7 @@ namespace  BelroRel.Client {
 					}
 				}else{
 					for (int i=0; i<count; i++) {
-						object oi = ReadObject (ref br, valueType);
+						object oi = valueType == 11 || valueType >= 18 ? Deserialize (ref br) : ReadObject (ref br, valueType);
 						(objData as System.Collections.IDictionary).Add ((keys as System.Collections.IList)[i], oi);
 					}
 				}
@@ -713,8 +734,8 @@ namespace  BelroRel.Client {
 								}
 								datas.CopyTo (objData as Array, 0);
 							}
-							//ARRAY_2 >>
-							if(counts.Length == 2)
+							//ARRAY_2 and more dimensions >>
+							if(counts.Length >= 2)
 							{
 								FieldInfo[] fi = GetFields (t);
 								PropertyInfo[] pi = GetProperties (t);
@@ -725,13 +746,13 @@ namespace  BelroRel.Client {
 								}
 								
 								for (int i2=0; i2<counts[0]; i2++) {
-									for (int i3=0; i3<counts[1]; i3++) {
+									for (int i3=0; i3<length/counts[0]; i3++) {
 										byte iType = br.ReadByte ();
 										Debug ("read itemType" + iType);
 										if (iType != 0) {
 											if (iType == 24) {
 												object o = Deserialize (ref br);
-												(objData as Array).SetValue (o, new int[]{i2, i3});
+												(objData as Array).SetValue (o, GetIndex (i2, i3, counts));
 											} else {
 												object o = Activator.CreateInstance(t);
 												foreach (FieldInfo fis in fi) {
@@ -742,7 +763,7 @@ namespace  BelroRel.Client {
 													object o2 = Deserialize (ref br);
 													pis.SetValue (o, o2, null);
 												}
-												(objData as Array).SetValue (o, new int[]{i2, i3});
+												(objData as Array).SetValue (o, GetIndex (i2, i3, counts));
 											}
 										}
 									}
@@ -784,9 +805,10 @@ namespace  BelroRel.Client {
 							if(counts.Length == 1)
 							{
 								if(multiDimensions>0){
-									int[] newCounts = new int[multiDimensions];
-									newCounts[0] = counts[0];
-									objData = Array.CreateInstance(t, newCounts);
+									// An array of arrays: its elements are arrays one level less deep.
+									Type et = t;
+									for (int j=1; j<multiDimensions; j++) et = et.MakeArrayType ();
+									objData = Array.CreateInstance(et, counts[0]);
 									multiDimensions--;
 									object[] datas = new object[counts[0]];
 									for (int i2=0; i2<counts[0]; i2++) {
@@ -811,7 +833,7 @@ namespace  BelroRel.Client {
 									datas.CopyTo (objData as Array, 0);
 								}
 								
-							}else if(counts.Length == 2)
+							}else if(counts.Length >= 2)
 							{
 								objData = Array.CreateInstance(t, counts);
 								object testArray = Array.CreateInstance(typeof(object), counts);
@@ -821,10 +843,10 @@ namespace  BelroRel.Client {
 								}
 								
 								for (int i2=0; i2<counts[0]; i2++) {
-									for (int i3=0; i3<counts[1]; i3++) {
+									for (int i3=0; i3<length/counts[0]; i3++) {
 										byte iType = br.ReadByte ();
 										if (iType != 0) {
-											(objData as Array).SetValue (ReadObject (ref br, arrayType), new int[]{i2,i3});
+											(objData as Array).SetValue (ReadObject (ref br, arrayType), GetIndex (i2, i3, counts));
 										}
 									}
 								}
@@ -837,6 +859,8 @@ namespace  BelroRel.Client {
 								if (iType != 0) {
 									object o = ReadObject (ref br, iType);
 									(objData as System.Collections.IList).Add (o);
+								}else{
+									(objData as System.Collections.IList).Add (null);
 								}
 							}
 						}
@@ -906,6 +930,8 @@ namespace  BelroRel.Client {
 					return br.ReadInt32 ();
 				case 9:
 					return br.ReadInt64 ();
+				case 10:
+					return (char)br.ReadUInt16 ();
 
 				case 11:
 					return br.ReadString ();
@@ -915,6 +941,8 @@ namespace  BelroRel.Client {
 					return br.ReadDouble ();
 				case 14:
 					return br.ReadDecimal ();
+				case 15:
+					return DateTime.FromBinary (br.ReadInt64 ());
 					
 				case 23:
 					string n = br.ReadString();
@@ -954,6 +982,9 @@ namespace  BelroRel.Client {
 				case 9:
 					bw.Write ((Int64)Data);
 					break;
+				case 10:
+					bw.Write ((UInt16)(char)Data);
+					break;
 				case 11:
 					bw.Write ((string)Data);
 					break;
@@ -965,6 +996,9 @@ namespace  BelroRel.Client {
 					break;
 				case 14:
 					bw.Write ((decimal)Data);
+					break;
+				case 15:
+					bw.Write (((DateTime)Data).ToBinary ());
 					break;
 				case 23:
 					bw.Write ((Data as Type).FullName);
@@ -993,6 +1027,8 @@ namespace  BelroRel.Client {
 					return "System.Int32";
 				case 9:
 					return "System.Int64";
+				case 10:
+					return "System.Char";
 				case 11:
 					return "System.String";
 				case 12:
@@ -1001,6 +1037,8 @@ namespace  BelroRel.Client {
 					return "System.Double";
 				case 14:
 					return "System.Decimal";
+				case 15:
+					return "System.DateTime";
 				default:
 					return null;
 			}
@@ -1035,6 +1073,8 @@ namespace  BelroRel.Client {
 					return 8;
 				case "System.Int64":
 					return 9;
+				case "System.Char":
+					return 10;
 				case "System.String":
 					return 11;
 				case "System.Single":
@@ -1043,6 +1083,8 @@ namespace  BelroRel.Client {
 					return 13;
 				case "System.Decimal":
 					return 14;
+				case "System.DateTime":
+					return 15;
 
 				case "Array[]":
 					return 18;
@@ -1096,6 +1138,8 @@ namespace  BelroRel.Client {
 				return 8;
 			if (obj is Int64)
 				return 9;
+			if (obj is char)
+				return 10;
 			if (obj is string)
 				return 11;
 			if (obj is float)
@@ -1104,6 +1148,8 @@ namespace  BelroRel.Client {
 				return 13;
 			if (obj is decimal)
 				return 14;
+			if (obj is DateTime)
+				return 15;
 			if (obj is Array)
 				return 18;
 			if (obj is System.Collections.ArrayList)
