@@ -141,8 +141,8 @@ namespace  BelroRel.Client {
 			if(type == 24){
 				Type t = obj.GetType ();
 				if (!t.IsEnum) {
-					if (refs2.Any (r => ReferenceEquals (r, obj))) {
-						int iRef = refs2.FindIndex (r => ReferenceEquals (r, obj));
+					int iRef = refs2.FindIndex (r => ReferenceEquals (r, obj));
+					if (iRef >= 0) {
 						Debug ("===============REF:" + iRef+obj.GetType());
 						bw.Write ((byte)25);
 						bw.Write (iRef);
