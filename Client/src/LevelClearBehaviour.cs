@@ -39,7 +39,7 @@ public class LevelClearBehaviour : MonoBehaviour
     /// </summary>
     public void Show(int result, int count = 3)
     {
-        Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currensLevelSound].Stop();
+        Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currentLevelSound].Stop();
         bool winner = result > -1;
         if (winner)
         {

@@ -72,9 +72,9 @@ public class LevelsSlider : MonoBehaviour
     {
         Main.behaviour.soundManager.menu.Play();
         // -1 means no level music is playing.
-        if (Main.behaviour.worldBehaviour.currensLevelSound > -1)
+        if (Main.behaviour.worldBehaviour.currentLevelSound > -1)
         {
-            Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currensLevelSound].Stop();
+            Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currentLevelSound].Stop();
         }
         
         Debug.Log("show:" + currentStageID + " " + Main.currentChar.selectedStage);

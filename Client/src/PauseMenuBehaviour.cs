@@ -58,7 +58,7 @@ public class PauseMenuBehaviour : MonoBehaviour {
     /// </summary>
     void Play()
     {
-        Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currensLevelSound].Play();
+        Main.behaviour.soundManager.level[Main.behaviour.worldBehaviour.currentLevelSound].Play();
         Time.timeScale = 1f;
         Main.behaviour.worldBehaviour.isPause = false;
         pauseButton.gameObject.SetActive(true);

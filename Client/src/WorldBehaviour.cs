@@ -20,7 +20,7 @@ public class WorldBehaviour : MonoBehaviour
     public bool fireEnable;
     public int collectedStars;
     // -1 while no level music has played.
-    public int currensLevelSound = -1;
+    public int currentLevelSound = -1;
 
     float maxEnergy = 100f;
     float energyDrain = 50f;
@@ -62,8 +62,8 @@ public class WorldBehaviour : MonoBehaviour
 
         var sounds = Main.behaviour.soundManager;
         sounds.menu.Stop();
-        currensLevelSound = Main.currentChar.selectedStage % sounds.level.Length;
-        sounds.level[currensLevelSound].Play();
+        currentLevelSound = Main.currentChar.selectedStage % sounds.level.Length;
+        sounds.level[currentLevelSound].Play();
         sounds.p_start.Play();
     }
 
@@ -116,7 +116,7 @@ public class WorldBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// currensLevelSound stays, for PauseMenuBehaviour.Play to read.
+    /// currentLevelSound stays, for PauseMenuBehaviour.Play to read.
     /// </summary>
     public void DestroyOnEndLevel()
     {

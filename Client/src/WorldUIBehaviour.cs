@@ -12,7 +12,7 @@ public class WorldUIBehaviour : MonoBehaviour
         var world = Main.behaviour.worldBehaviour;
         world.pauseMenuBehaviour.pauseButton.onClick.AddListener(() =>
         {
-            Main.behaviour.soundManager.level[world.currensLevelSound].Stop();
+            Main.behaviour.soundManager.level[world.currentLevelSound].Stop();
             Time.timeScale = 0f;
             world.isPause = true;
             world.pauseMenuBehaviour.Show();
