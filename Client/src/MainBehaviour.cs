@@ -107,16 +107,16 @@ public class MainBehaviour : MonoBehaviour {
 
             // Each node must hold an integer string, or int.Parse throws and the remaining fields
             // stay at their defaults.
-            Main.currentChar.points = int.Parse(((Dictionary<string, EXMLNode>)Main.currentChar.results)["points"].value);
-            Main.currentChar.stage = int.Parse(((Dictionary<string, EXMLNode>)Main.currentChar.results)["stage"].value);
-            Main.currentChar.level = int.Parse(((Dictionary<string, EXMLNode>)Main.currentChar.results)["level"].value);
+            Main.currentChar.points = int.Parse(Main.currentChar.results["points"].value);
+            Main.currentChar.stage = int.Parse(Main.currentChar.results["stage"].value);
+            Main.currentChar.level = int.Parse(Main.currentChar.results["level"].value);
             Debug.Log("level: " + Main.currentChar.level);
             // Every enum value must have a child under "upgrades", so adding an UpgradeType
             // without a save entry stops loading at that type.
             var names = Enum.GetValues(typeof(UpgradeType)).Cast<UpgradeType>();
             foreach (var name in names)
             {
-                Main.currentChar.upgrades[name].value = int.Parse(((Dictionary<string, EXMLNode>)((Dictionary<string, EXMLNode>)Main.currentChar.results)["upgrades"])[name.ToString()].value);
+                Main.currentChar.upgrades[name].value = int.Parse(Main.currentChar.results["upgrades"][name.ToString()].value);
             }
                 
         }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,8 +48,8 @@ public class UpgradesMenuBehaviour : MonoBehaviour
         Main.currentChar.points--;
 
         Debug.Log(Main.currentChar.results.Print());
-        ((Dictionary<string, BelroRel.XML.EXMLNode>)((Dictionary<string, BelroRel.XML.EXMLNode>)Main.currentChar.results)["upgrades"])[up.type.ToString()].value = upgrade.value.ToString();
-        ((Dictionary<string, BelroRel.XML.EXMLNode>)Main.currentChar.results)["points"].value = Main.currentChar.points.ToString();
+        Main.currentChar.results["upgrades"][up.type.ToString()].value = upgrade.value.ToString();
+        Main.currentChar.results["points"].value = Main.currentChar.points.ToString();
 
         foreach (var ups in upgrades)
         {
