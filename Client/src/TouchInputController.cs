@@ -16,7 +16,7 @@ public class TouchInputController : InputController
     /// -Vector3.up (0,-1,0) means no press; a real press at exactly that screen point reads as
     /// none.
     /// </summary>
-    private Vector3 mp = -Vector3.up;
+    private Vector3 pressPosition = -Vector3.up;
     private float decreaseFactor = 3;
     public Vector3 pos2;
     public Rect rect;
@@ -30,18 +30,18 @@ public class TouchInputController : InputController
     /// Returns the first touch, or else the mouse, inside rect in viewport space, recording the
     /// first such point as touchDown.
     /// </summary>
-    private Vector3 ContainsMouse(Touch[] pos)
+    private Vector3 ContainsMouse(Touch[] touches)
     {
-        foreach (var p in pos)
+        foreach (var touch in touches)
         {
-            var v = Camera.main.ScreenToViewportPoint(p.position);
+            var v = Camera.main.ScreenToViewportPoint(touch.position);
             if (rect.Contains(v))
             {
                 if (touchDown == -Vector3.up)
                 {
-                    touchDown = p.position;
+                    touchDown = touch.position;
                 }
-                return p.position;
+                return touch.position;
             }
         }
         {
@@ -62,7 +62,7 @@ public class TouchInputController : InputController
 
     public override Vector3 GetAxis()
     {
-        var pos = Input.touches;
+        var touches = Input.touches;
         // Stores the joystick's start position on the first call so it can return there on
         // release.
         if (!init)
@@ -72,26 +72,24 @@ public class TouchInputController : InputController
         }
         if (Input.GetMouseButton(0))
         {
-            mp = ContainsMouse(pos);
-            if (mp != -Vector3.up)
+            pressPosition = ContainsMouse(touches);
+            if (pressPosition != -Vector3.up)
             {
                 if (cursor)
                 {
-                    var cpos = controller.position;
-                    cpos.z = 0;
+                    var controllerPosition = controller.position;
+                    controllerPosition.z = 0;
 
 
-                    var dir = mp - cpos;
+                    var dir = pressPosition - controllerPosition;
                     dir.z = 0;
-                    var r = radius;
                     // Offsets past radius are clamped, then divided by radius to give each axis in
                     // -1..1; with radius 100, an offset of 50,0 gives 0.5,0.
-                    var dir2 = Vector3.ClampMagnitude(dir, r);
-                    var dirv2 = new Vector2(dir2.x / r, dir2.y / r);
-                    var v = dir2 + cpos;
+                    var clamped = Vector3.ClampMagnitude(dir, radius);
+                    var value = new Vector2(clamped.x / radius, clamped.y / radius);
 
-                    lastValue = dirv2;
-                    return dirv2;
+                    lastValue = value;
+                    return value;
                 }
                 else
                 {
@@ -105,11 +103,6 @@ public class TouchInputController : InputController
                 if (lastValue.magnitude > 0.1f)
                 {
                     lastValue -= (lastValue.normalized*decreaseFactor*Time.deltaTime);
-                    if (cursor)
-                    {
-                        var r = radius;
-                        var dir2 = new Vector2(lastValue.x*r, lastValue.y*r);
-                    }
                     return lastValue;
                 }
 
@@ -135,12 +128,11 @@ public class TouchInputController : InputController
             // no-press marker.
             if (follow && Input.GetAxis("Horizontal") == 0 && Input.GetAxis("Vertical") == 0)
             {
-                cursor.position = mp;
+                cursor.position = pressPosition;
             }
             else
             {
-                var r = radius;
-                cursor.localPosition = axis*r;
+                cursor.localPosition = axis*radius;
             }
         }
         if (moveController)
