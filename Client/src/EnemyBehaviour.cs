@@ -105,7 +105,7 @@ public class EnemyBehaviour : MonoBehaviour
         if (b && !b.godMode)
         {
             var dir = b.transform.position - transform.position;
-            Main.behaviour.worldBehaviour. playerBehaviour.DecreaseLifes(this, dir.normalized);
+            Main.behaviour.worldBehaviour.playerBehaviour.DecreaseLifes(this, dir.normalized);
         }
 
     }

@@ -27,7 +27,7 @@ public class FlowerBehaviour : MonoBehaviour
 		transform.Rotate(Vector3.forward, Rnd.NextFloat()*360);
         // 1 / 20 = 0.05 per physics step, so full size takes 20 fixed updates while spinning 15
         // degrees each.
-        step = maxGrow/(float)steps;
+        step = maxGrow/steps;
         StartCoroutine(StartGrow());
 	}
 

@@ -10,10 +10,10 @@ public class GrassBehaviour2 : MonoBehaviour
     public Transform[] flowersPivots;
     private bool flowers;
     private Color color;
-    private FlowerBehaviour fb;
+    private FlowerBehaviour flower;
     private float rotationSpeed = 3;
     private bool changeColor = true;
-    private Vector3 c;
+    private Vector3 contactPosition;
 
     /// <summary>
     /// Grows a flower on first player contact; later contacts only regrow and recolor it when the
@@ -34,8 +34,8 @@ public class GrassBehaviour2 : MonoBehaviour
         color = Main.behaviour.worldBehaviour.playerBehaviour.color2;
         if (flowers)
         {
-            fb.Grow();
-            fb.sr.color = color;
+            flower.Grow();
+            flower.sr.color = color;
 
 
         }
@@ -43,22 +43,21 @@ public class GrassBehaviour2 : MonoBehaviour
         {
             flowers = true;
             // Picks a random flower prefab; the flowers array must not be empty.
-            GameObject flPref = Main.behaviour.worldBehaviour.flowers[Rnd.Next(Main.behaviour.worldBehaviour.flowers.Length)];
-            var flp = flowersPivots[0];
-            var go = (GameObject)Instantiate(flPref);
-            fb = go.GetComponent<FlowerBehaviour>();
-            fb.sr.sortingLayerName = "Foreground";
-            fb.sr.color = color;
+            GameObject flowerPrefab = Main.behaviour.worldBehaviour.flowers[Rnd.Next(Main.behaviour.worldBehaviour.flowers.Length)];
+            var go = (GameObject)Instantiate(flowerPrefab);
+            flower = go.GetComponent<FlowerBehaviour>();
+            flower.sr.sortingLayerName = "Foreground";
+            flower.sr.color = color;
             go.transform.SetParent(transform);
             // Only the first flower pivot is used.
-            go.transform.localPosition = flp.localPosition;
+            go.transform.localPosition = flowersPivots[0].localPosition;
         }
     }
 
     void OnTriggerStay2D(Collider2D collider)
     {
         collide = true;
-        c = collider.transform.position;
+        contactPosition = collider.transform.position;
     }
 
     /// <summary>
@@ -69,21 +68,21 @@ public class GrassBehaviour2 : MonoBehaviour
     {
         if (collide)
         {
-            var dir = c - pivot.parent.parent.position;
+            var dir = contactPosition - pivot.parent.parent.position;
             Vector3 q = pivot.parent.parent.up * (dir.magnitude);
             var v = dir - q;
             // a is recomputed only while touched, so after release it keeps its last value and
             // decides whether the return turn runs.
             a = Vector3.Angle(pivot.parent.parent.up, pivot.parent.parent.position - v);
-            var newPos = Vector3.RotateTowards(transform.parent.forward, -v, Time.deltaTime * rotationSpeed, 0.0f);
-            transform.parent.rotation = Quaternion.LookRotation(newPos);
+            var newDirection = Vector3.RotateTowards(transform.parent.forward, -v, Time.deltaTime * rotationSpeed, 0.0f);
+            transform.parent.rotation = Quaternion.LookRotation(newDirection);
         }
         else
         {
             if (a > 10f)
             {
-                var newPos = Vector3.RotateTowards(transform.parent.forward, transform.parent.parent.up, Time.deltaTime * rotationSpeed, 0.0f);
-                transform.parent.rotation = Quaternion.LookRotation(newPos);
+                var newDirection = Vector3.RotateTowards(transform.parent.forward, transform.parent.parent.up, Time.deltaTime * rotationSpeed, 0.0f);
+                transform.parent.rotation = Quaternion.LookRotation(newDirection);
             }
         }
     }

@@ -53,8 +53,8 @@ public class LevelClearBehaviour : MonoBehaviour
         resultPanel.SetActive(result > -1);
         for (int i = 0; i < count; i++)
         {
-            var v = resultItems[i];
-            v.image.sprite = v.sprites[result > i ? 1 : 0];
+            var item = resultItems[i];
+            item.image.sprite = item.sprites[result > i ? 1 : 0];
         }
 
         nextButton.interactable = true;
@@ -88,8 +88,8 @@ public class LevelClearBehaviour : MonoBehaviour
 
         for (int i = 0; i < count; i++)
         {
-            var v = resultItems[i];
-            v.image.sprite = v.sprites[result > i ? 1 : 0];
+            var item = resultItems[i];
+            item.image.sprite = item.sprites[result > i ? 1 : 0];
         }
         reclame.Show();
         gameObject.SetActive(true);

@@ -35,13 +35,13 @@ public class StagesSlider : MonoBehaviour {
             GameObject instance = (GameObject)Instantiate(s.prefab.gameObject);
             instance.transform.SetParent(content, false);
             instance.transform.SetSiblingIndex(0);
-            StageBehaviour sa = instance.GetComponent<StageBehaviour>();
-            sa.caption.text = s.data.name;
+            StageBehaviour stageBehaviour = instance.GetComponent<StageBehaviour>();
+            stageBehaviour.caption.text = s.data.name;
             Debug.Log(s.data.id + "<" + currentStage);
-            sa.Init(this, levelsSlider, s);
-            SetLocker(s.data.id, currentStage, sa);
+            stageBehaviour.Init(this, levelsSlider, s);
+            SetLocker(s.data.id, currentStage, stageBehaviour);
             // Throws on a duplicate stage id.
-            stages.Add(sa.stage.data.id, sa);
+            stages.Add(stageBehaviour.stage.data.id, stageBehaviour);
         }
 	}
 
