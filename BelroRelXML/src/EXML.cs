@@ -30,12 +30,12 @@ namespace BelroRel.XML
             }
             catch (Exception e)
             {
-                MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(input));
+                MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(input));
                 reader = new XmlTextReader(memoryStream);
                 // XML text names no file to save to.
                 input = null;
             }
-            reader.WhitespaceHandling = WhitespaceHandling.None; ;
+            reader.WhitespaceHandling = WhitespaceHandling.None;
             // With no resolver, external entities and DTDs are not fetched while loading.
             reader.XmlResolver = null;
 
@@ -71,8 +71,7 @@ namespace BelroRel.XML
             // on a null element name.
             Attribute["nodeName"] = rootName;
             // Loaded with rootNode true or not, the root element's children are this object's own.
-            EXMLNode n = this;
-            s = printr(n, s, -1);
+            s = printr(this, s, -1);
             StreamWriter sw = new StreamWriter(fileName);
             sw.Write(s[0] + s[1]);
             sw.Close();
@@ -191,67 +190,65 @@ namespace BelroRel.XML
         void getNodes(XmlNode xmlNode, EXMLNode list, int uid, bool rootNode, bool first)
         {
             string name = xmlNode.Name;
-            EXMLNode tmp = null;
+            EXMLNode node = null;
 
             if (xmlNode.NodeType == XmlNodeType.Element && (rootNode || first))
             {
-                XmlNamedNodeMap XNMap = xmlNode.Attributes;
-                // Reduces to !first: only the top call reuses list as the node.
-                if (!first || (rootNode == false && first == false))
+                XmlNamedNodeMap attributes = xmlNode.Attributes;
+                // Only the top call reuses list as the node.
+                if (!first)
                 {
-                    tmp = new EXMLNode();
+                    node = new EXMLNode();
                 }
                 else
                 {
-                    tmp = list;
+                    node = list;
                 }
 
-                tmp.nodeName = xmlNode.Name;
-                tmp.Attribute.Add("nodeName", xmlNode.Name);
+                node.nodeName = xmlNode.Name;
+                node.Attribute.Add("nodeName", xmlNode.Name);
 
-                for (int i = 0; i < XNMap.Count; i++)
+                for (int i = 0; i < attributes.Count; i++)
                 {
-                    if (XNMap.Item(i).Name == "value" || XNMap.Item(i).Name == "val")
+                    if (attributes.Item(i).Name == "value" || attributes.Item(i).Name == "val")
                     {
-                        tmp.value = XNMap.Item(i).Value;
+                        node.value = attributes.Item(i).Value;
                     }
-                    else if (XNMap.Item(i).Name == "id")
+                    else if (attributes.Item(i).Name == "id")
                     {
                         // An id attribute replaces the element name as the key under the parent.
-                        name = XNMap.Item(i).Value;
-                        tmp.id = XNMap.Item(i).Value;
+                        name = attributes.Item(i).Value;
+                        node.id = attributes.Item(i).Value;
                     }
-                    else if (XNMap.Item(i).Name == "name")
+                    else if (attributes.Item(i).Name == "name")
                     {
-                        tmp.name = XNMap.Item(i).Value;
+                        node.name = attributes.Item(i).Value;
                     }
-                    else tmp.Attribute.Add(XNMap.Item(i).Name, XNMap.Item(i).Value);
+                    else node.Attribute.Add(attributes.Item(i).Name, attributes.Item(i).Value);
                 }
 
-                tmp.ParseAttribute();
+                node.ParseAttribute();
                 // On a duplicate key, the first sibling is re-added under "0" and later ones under
                 // their name attribute or index; Add throws if that key is taken too.
                 if (list.ContainsKey(name))
                 {
-                    EXMLNode n = list;
-
                     if (uid == 0)
                     {
-                        n.Add(uid.ToString(), list[name]);
+                        list.Add(uid.ToString(), list[name]);
                     }
 
-                    if (tmp.name == null)
+                    if (node.name == null)
                     {
-                        n.Add(uid.ToString(), tmp);
+                        list.Add(uid.ToString(), node);
                     }
                     else
                     {
-                        n.Add(tmp.name, tmp);
+                        list.Add(node.name, node);
                     }
                 }
                 else if(!first)
                 {
-                    list.Add(name, tmp);
+                    list.Add(name, node);
                 }
             }
             if (xmlNode.HasChildNodes)
@@ -263,7 +260,7 @@ namespace BelroRel.XML
                 {
                     for (xmlNode = xmlNode.FirstChild; xmlNode != null; xmlNode = xmlNode.NextSibling)
                     {
-                        getNodes(xmlNode, tmp, uid, true, false);
+                        getNodes(xmlNode, node, uid, true, false);
                         uid++;		// uid is unique ID in same level
                     }
                 }
