@@ -74,10 +74,10 @@ namespace  BelroRel.Client {
 			ExternalAssemblies = new Dictionary<string, Assembly> ();
 			foreach (string s in AssembliesNames) {
 				Assembly[] assembliesInAppDomain = AppDomain.CurrentDomain.GetAssemblies ();
-				foreach (Assembly ass in assembliesInAppDomain) {
-					string name = ass.GetName ().Name;
+				foreach (Assembly assembly in assembliesInAppDomain) {
+					string name = assembly.GetName ().Name;
 					if (s == name) {
-						ExternalAssemblies.Add (s, ass);
+						ExternalAssemblies.Add (s, assembly);
 					}
 				}
 			}
@@ -137,7 +137,6 @@ namespace  BelroRel.Client {
 		public void Serialize (ref BinaryWriter bwt, ref BinaryWriter bw, object obj, bool multiArray = false) {
 			byte type = GetType (obj);
 			Debug("write type:"+type);
-			object objData = null;
 			if(type == 24){
 				Type t = obj.GetType ();
 				if (!t.IsEnum) {
@@ -208,8 +207,6 @@ namespace  BelroRel.Client {
 				}
 				
 				if(type == 24){
-					FieldInfo[] fi = GetFields (t);
-					PropertyInfo[] pi = GetProperties (t);
 					foreach (System.Collections.DictionaryEntry entry in d) {
 						byte iType = GetType (entry.Key);
 						Debug ("write itemType Key:" + iType);
@@ -229,8 +226,6 @@ namespace  BelroRel.Client {
 
 				
 				if(vType == 24){
-					FieldInfo[] fi = GetFields (vt);
-					PropertyInfo[] pi = GetProperties (vt);
 					foreach (System.Collections.DictionaryEntry entry in d) {
 						byte iType = GetType (entry.Value);
 						Debug ("write itemType Value:" + iType);
@@ -454,7 +449,6 @@ namespace  BelroRel.Client {
 				refs2 = new List<object> ();
 
 				object o = Deserialize (ref br);
-				int i2 = 0;
 				foreach (KeyValuePair<object,int> r in refs) {
 					// reverse ref index
 					int i = refs.Count-r.Value-1;
@@ -507,8 +501,8 @@ namespace  BelroRel.Client {
 			Debug (">Cant find in externalAss: " + className);
 			//search in current Assembly
 			Assembly[] assembliesInAppDomain =  AppDomain.CurrentDomain.GetAssemblies ();
-			foreach (Assembly ass in assembliesInAppDomain) {
-				Type t = ass.GetType (className);
+			foreach (Assembly assembly in assembliesInAppDomain) {
+				Type t = assembly.GetType (className);
 				if(t != null){
 					return t;
 				}
@@ -836,7 +830,6 @@ namespace  BelroRel.Client {
 							}else if(counts.Length >= 2)
 							{
 								objData = Array.CreateInstance(t, counts);
-								object testArray = Array.CreateInstance(typeof(object), counts);
 								int length = 1;
 								foreach(int li in counts){
 									length *= li;
@@ -1110,9 +1103,9 @@ namespace  BelroRel.Client {
 			Marshal.StructureToPtr (value, handle.AddrOfPinnedObject (), false);
 			handle.Free ();
 			if (maxLength < rawdata.Length) {
-				byte[] ddd = new byte[maxLength];
-				Array.Copy (rawdata, ddd, maxLength);
-				return ddd;
+				byte[] truncated = new byte[maxLength];
+				Array.Copy (rawdata, truncated, maxLength);
+				return truncated;
 			}
 			return rawdata;
 		}
