@@ -37,8 +37,8 @@ public class EnemyBehaviour : MonoBehaviour
         {
             // Assumes every collider entering has a parent; a root-level collider would throw
             // here.
-            var b = collider.transform.parent.GetComponent<PlayerBehaviour>();
-            if (b)
+            var player = collider.transform.parent.GetComponent<PlayerBehaviour>();
+            if (player)
             {
                 Main.behaviour.soundManager.e_attack.Play();
                 if (Main.behaviour.worldBehaviour.firstCrong)
@@ -49,7 +49,7 @@ public class EnemyBehaviour : MonoBehaviour
                 }
                 else
                 {
-                    target = b.transform;
+                    target = player.transform;
                 }
             }
         }
@@ -85,11 +85,11 @@ public class EnemyBehaviour : MonoBehaviour
 
     void OnCollisionEnter2D(Collision2D collision)
     {
-        var b = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
-        if (b && !b.godMode)
+        var player = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
+        if (player && !player.godMode)
         {
             // Toward the touching player, who may not be the target yet.
-            var dir = b.transform.position - transform.position;
+            var dir = player.transform.position - transform.position;
             Main.behaviour.worldBehaviour.playerBehaviour.DecreaseLifes(this, dir.normalized);
         }
 
@@ -101,10 +101,10 @@ public class EnemyBehaviour : MonoBehaviour
     /// </summary>
     void OnCollisionStay2D(Collision2D collision)
     {
-        var b = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
-        if (b && !b.godMode)
+        var player = collision.collider.transform.parent.GetComponent<PlayerBehaviour>();
+        if (player && !player.godMode)
         {
-            var dir = b.transform.position - transform.position;
+            var dir = player.transform.position - transform.position;
             Main.behaviour.worldBehaviour.playerBehaviour.DecreaseLifes(this, dir.normalized);
         }
 

@@ -28,8 +28,8 @@ public class GrassBehaviour2 : MonoBehaviour
         // early once the color already matches.
         if (color == Main.behaviour.worldBehaviour.playerBehaviour.color2)
             return;
-        var b = collider.transform.parent.GetComponent<PlayerBehaviour>();
-        if(!b)
+        var player = collider.transform.parent.GetComponent<PlayerBehaviour>();
+        if(!player)
             return;
         color = Main.behaviour.worldBehaviour.playerBehaviour.color2;
         if (flowers)

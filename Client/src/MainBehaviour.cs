@@ -234,9 +234,9 @@ public class MainBehaviour : MonoBehaviour {
         
         if (!ch.results.ContainsKey("points"))
         {
-            var lvl = new EXMLNode("points", new Dictionary<string, string>());
+            var pointsNode = new EXMLNode("points", new Dictionary<string, string>());
             
-            ch.results.Add("points", lvl);
+            ch.results.Add("points", pointsNode);
         }
         // Points are written to the tree every call, but reach disk only when the save below runs.
         ch.results["points"].value = Main.currentChar.points.ToString();
